@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class Cover : MonoBehaviour {
+	public Transform[] clouds;
+	
+	void OnEnable() {
+	}
+}
