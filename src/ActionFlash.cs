@@ -8,6 +8,7 @@ public class ActionFlash : MonoBehaviour {
 	public float cycle;
 	
 	void OnEnable() {
+		StartCoroutine(FlashProc());
 	}
 	
 	IEnumerator FlashProc() {

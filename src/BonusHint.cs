@@ -8,7 +8,7 @@ public class BonusHint : MonoBehaviour {
 	SpriteRenderer renderer;
 	
 	void Awake() {
-		renderer = (SpriteRenderer)this.renderer;
+		renderer = (SpriteRenderer)base.renderer;
 	}
 	
 	void OnEnable() {

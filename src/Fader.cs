@@ -5,7 +5,7 @@ public class Fader : MonoBehaviour {
 	SpriteRenderer renderer;
 	
 	void Awake() {
-		renderer = (SpriteRenderer)this.renderer;
+		renderer = (SpriteRenderer)base.renderer;
 	}
 	
 	/// <summary>

@@ -911,6 +911,14 @@ public class Global : MonoBehaviour {
                     break;
             }
         }
+        // The operator menu opens only when no game or payout is running and no menu is open.
+        if (keySetup.Down(-1) && InputStack.Check()) {
+            if (state == OperationState.Idle || state == OperationState.Demo || state == OperationState.Ready) {
+                setupUi.gameObject.SetActive(true);
+            } else {
+                setupTip.Show();
+            }
+        }
         switch (state) {
             case OperationState.Playing:
                 scoreNum.text = CalcScore().ToString();
