@@ -29,7 +29,7 @@ static class Program
             {
                 case "down": Input.SetKey(Key(arg), true); World.Step(); break;
                 case "up": Input.SetKey(Key(arg), false); World.Step(); break;
-                case "press": Input.SetKey(Key(arg), true); World.Step(); Input.SetKey(Key(arg), false); break;
+                case "press": Input.SetKey(Key(arg), true); World.Step(); Input.SetKey(Key(arg), false); World.Step(); break;
                 case "wait":
                     int frames = (int)Math.Round(float.Parse(arg, CultureInfo.InvariantCulture) / World.frameTime);
                     for (int i = 0; i < frames && !World.quit; i++) { World.Step(); }

@@ -164,7 +164,7 @@ static class Scenes
         panel.gameObject.SetActive(false);
         var scorePanel = g.scorePanel = panel.gameObject.AddComponent<ScorePanel>();
         scorePanel.banners = new[] { "good", "great", "super" }.Select((b, i) => Spr("Banner" + i, panel.transform, 0, 2, Art("banner_" + b, 6, 1))).ToArray();
-        scorePanel.thresholds = new[] { 1000, 3000, 6000 };
+        scorePanel.thresholds = new[] { 100, 300, 1000 };
         scorePanel.score = Spr("Score", panel.transform, -2, 0.5f, Art("score_label"));
         scorePanel.time = Spr("Time", panel.transform, -2, -0.5f, Art("time_label"));
         scorePanel.scoreNum = Text("ScorePanelNum", panel.transform, 1, 0.5f, "");

@@ -645,6 +645,9 @@ public class Global : MonoBehaviour {
         // All coroutines are stopped first, including the spawn, flow and background loops, so
         // that each later start begins from a clean set.
         StopAllCoroutines();
+        // The periodic save outlives every reset; it is started by name so that a power-down can
+        // stop it.
+        StartCoroutine("SaveProc");
         bird.CancelVoice();
         OneShotSound.ClearAll();
         StartCoroutine(fader.FadeIn(faderTime));

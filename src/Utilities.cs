@@ -25,7 +25,7 @@ public static class Utilities
     public static int Repeat(int val, int range)
     {
          // Wraps negatives too, e.g. Repeat(-1, 9) is 8 and Repeat(-10, 9) is 8.
-         return   val >= 0 ? val % range : range - 1 - (val + 1) % range;
+         return   val >= 0 ? val % range : range - 1 - (-val - 1) % range;
     }
 
     public static Rect ViewportRect(float x, float y, float width, float height)
