@@ -147,6 +147,8 @@ public class JobTests
         Assert.Contains(Enumerable.Range(1, screens.Count - 1), i => bird[i - 1] && bird[i] && Count(screens[i], "heart") > Count(screens[i - 1], "heart"));
         Assert.Contains(screens, s => s.Contains("BonusTip: tip_song"));
         Assert.Contains(screens, s => s.Contains("Front: fruit_"));
+        Assert.Contains(screens, s => s.Contains("Cutting(Clone): cutting_ring"));
+        Assert.Contains(screens, s => s.Contains("BonusHint(Clone): bonus_100"));
         foreach (var aura in new[] { "Stealth: stealth_aura", "Flower: flower_aura", "Lightning: lightning" })
         {
             // Runs of screens with the aura that end while the bird lives: the power-up expired.
