@@ -128,8 +128,9 @@ static class Scenes
             var item = Spr(kind, prefabs, 0, 0, Art(kind.ToLowerInvariant(), 0.6f, 0.6f)).gameObject;
             item.layer = itemLayer;
             item.AddComponent<CircleCollider2D>().radius = 0.3f;
-            item.AddComponent<Item>().kind = kind;
-            return (FlowObject)item.GetComponent<Item>();
+            var pickup = item.AddComponent<Item>();
+            pickup.kind = kind;
+            return (FlowObject)pickup;
         }).ToArray();
 
         g.dayBgs = new[] { Art("day_bg_0", 20, 10), Art("day_bg_1", 20, 10) };
