@@ -175,7 +175,7 @@ static class Scenes
         Spr("LivesIcon", sideHints, 0.5f, 4, Art("lives_icon", 0.5f, 0.5f));
         g.livesNum = Text("LivesNum", sideHints, 1, 4, "0");
         g.coinsIcon = Spr("CoinsIcon", sideHints, 0.5f, 3.4f, Art("coins_icon", 0.5f, 0.5f)).transform;
-        g.coinsNum = Text("CoinsNum", sideHints, 1, 3.4f, "0/1");
+        g.coinsNum = Text("CoinsNum", g.coinsIcon, 0.5f, 0, "0/1");
         g.insertCoin = Flash("InsertCoin", Art("insert_coin", 4, 1));
         g.pressToStart = Flash("PressToStart", Art("press_to_start", 4, 1));
         g.ejecting = Spr("Ejecting", null, 0, -3, null, false);

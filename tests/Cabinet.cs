@@ -8,8 +8,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 /// <summary>
-/// Runs the start (Player.dll) in a folder of its own and plays it with typed commands, as a user
-/// would; Show returns what one `show` printed.
+/// Runs the start (the Player apphost, beside which lies the online updater stand-in) in a folder
+/// of its own and plays it with typed commands, as a user would; Show returns what one `show` printed.
 /// </summary>
 sealed class Cabinet : IDisposable
 {
@@ -20,13 +20,12 @@ sealed class Cabinet : IDisposable
 
     public Cabinet(string scene = "Game", bool board = true)
     {
-        var start = new ProcessStartInfo("dotnet")
+        var start = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "Player"))
         {
             WorkingDirectory = dir,
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
         };
-        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
         start.ArgumentList.Add(scene);
         if (!board) { start.Environment["SUPERENGINE_NO_BOARD"] = "1"; }
         process = Process.Start(start);

@@ -269,7 +269,7 @@ public class JobTests
         Assert.Contains("box: Setup", reverted);
         string closed = c.Send("press " + Fire).Show();
         Assert.DoesNotContain("box: Setup", closed);
-        Assert.Equal("0/1", Text(closed, "CoinsNum"));
+        Assert.DoesNotContain("CoinsNum", closed);
 
         c.Send("press " + Fire, "wait 1", "press F2");
         string tip = c.Show();
@@ -315,7 +315,8 @@ public class JobTests
         string after = c.Send("press " + Fire).Show();
         Assert.DoesNotContain("Enter password", after);
         Assert.DoesNotContain("Wrong password", after);
-        Assert.Contains("OnlineUpdate.exe", c.Log);
+        Assert.Contains("Online updater started in " + c.dir, after);
+        Assert.True(c.HasExited);
     }
 
     [Fact]
