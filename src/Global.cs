@@ -328,8 +328,8 @@ public class Global : MonoBehaviour {
 
     /// <summary>
     /// Every enemy in the flow is swapped for the enemy at the same index in the current set,
-    /// keeping its position. Items are carried over as they are. The index must be valid in both
-    /// the cloud and fruit arrays.
+    /// keeping its position and serial. Items are carried over as they are. The index must be
+    /// valid in both the cloud and fruit arrays.
     /// </summary>
     void ReplaceEnemies() {
         HashSet<FlowObject> converted = new HashSet<FlowObject>();
@@ -340,6 +340,7 @@ public class Global : MonoBehaviour {
             }
             FlowObject j = ObjectPool.Allocate<FlowObject>(enemies[i.index]);
             j.transform.position = i.transform.position;
+            j.serial = i.serial;
             converted.Add(j);
             ObjectPool.Recycle<FlowObject>(i);
         }
@@ -931,7 +932,7 @@ public class Global : MonoBehaviour {
                     break;
                 }
                 if (InputStack.Check()) {
-                    if (keyFire1.Down() || keyFire2.Down()) {
+                    if (keyFire1.Down() || keyFire2.Down() || keyFire3.Down()) {
                         StopCoroutine("BirdMoveProc");
                         StartCoroutine("BirdMoveProc", true);
                         bird.SetFlutter(true);

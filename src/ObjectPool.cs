@@ -11,14 +11,16 @@ public class ObjectPool : MonoBehaviour
     static Dictionary<GameObject, GameObject> objects = new Dictionary<GameObject, GameObject>();
 
     /// <summary>
-    /// The root is inactive, so recycled children parked under it stop running, and it survives
-    /// level loads.
+    /// The root is an inactive child, so recycled children parked under it stop running, while
+    /// this object stays active to get OnLevelWasLoaded; both survive level loads.
     /// </summary>
     void Awake()
     {
         gameObject.hideFlags = HideFlags.HideInHierarchy;
         DontDestroyOnLoad(gameObject);
-        gameObject.SetActive(false);
+        _root = new GameObject("Recycled").transform;
+        _root.parent = transform;
+        _root.gameObject.SetActive(false);
     }
 
     /// <summary>
@@ -35,7 +37,7 @@ public class ObjectPool : MonoBehaviour
         {
             if (_root == null)
             {   // auto create pool root object
-                _root = new GameObject("ObjectPool", typeof(ObjectPool)).transform;
+                new GameObject("ObjectPool", typeof(ObjectPool));
             }
             return _root;
         }

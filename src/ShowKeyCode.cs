@@ -3,7 +3,8 @@ using UnityEngine;
 public class ShowKeyCode : MonoBehaviour
 {
     /// <summary>
-    /// Shows the code of the key pressed this GUI event and clears it on any other event.
+    /// Shows the code of the key pressed and clears it when a key is released; the layout and
+    /// repaint events in between leave it, so that it stays on screen while the key is held.
     /// </summary>
     void OnGUI()
     {
@@ -11,7 +12,7 @@ public class ShowKeyCode : MonoBehaviour
         {
             guiText.text = Event.current.keyCode.ToString();
         }
-        else
+        else if(Event.current.type == EventType.KeyUp)
         {
             guiText.text = string.Empty;
         }

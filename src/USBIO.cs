@@ -38,6 +38,10 @@ public static class USBIO
     {
         public bool down;
         public bool edge;
+        /// <summary>
+        /// A release that came in the same tick as its press; it takes effect on the next tick.
+        /// </summary>
+        public bool released;
     }
 
     private static Dictionary<int, PlayerStatus> players = new Dictionary<int, PlayerStatus>();
@@ -88,10 +92,13 @@ public static class USBIO
             return;
         }
 
-        // Edges only last one frame, so they are cleared before the new messages are read.
+        // Edges only last one frame, so they are cleared before the new messages are read; a
+        // held-back release becomes this frame's up edge.
         foreach (var kv in keys)
         {
-            kv.Value.edge =false;
+            kv.Value.edge =kv.Value.released;
+            kv.Value.down &= !kv.Value.released;
+            kv.Value.released = false;
         }
 
         while (true)
@@ -131,6 +138,8 @@ public static class USBIO
             case 2: // player button released
             {
                     var pos = GetOrCreate(keys, MakeHashKey((msg >> 8) & 0xff, keyMap[(msg >> 16) & 0xff]));
+                    // A press in this same tick keeps its down edge for one frame.
+                    if (pos.down && pos.edge) { pos.released = true; break; }
                     pos.edge = pos.down;
                     pos.down = false;
                     break;
@@ -145,6 +154,7 @@ public static class USBIO
             case 4: // operator button released
             {
                     var pos = GetOrCreate(keys, MakeHashKey(-1, keyMap[(msg >> 16) & 0xff]));
+                    if (pos.down && pos.edge) { pos.released = true; break; }
                     pos.edge = pos.down;
                     pos.down = false;
                     break;

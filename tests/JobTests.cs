@@ -108,6 +108,9 @@ public class JobTests
         Assert.InRange(hop - held, 0.3f, 0.6f);
         float fall = Cabinet.BirdY(c.Send("wait 1.4").Show());
         Assert.InRange(held - fall, 2f, 3.5f);
+        float third = Cabinet.BirdY(c.Send("down JoystickButton0", "wait 0.5").Show());
+        Assert.InRange(third - fall, 1f, 2f);
+        c.Send("up JoystickButton0", "wait 1.4");
         Assert.DoesNotContain("ScorePanel", c.Show());
         Assert.Contains("ScorePanel: score_panel", c.Send("wait 4").Show());
     }
@@ -339,6 +342,7 @@ public class JobTests
     {
         using var c = new Cabinet("KeyCode");
         Assert.Contains("KeyCode: \"Space\"", c.Send("down Space").Show());
+        Assert.Contains("KeyCode: \"Space\"", c.Send("wait 0.5").Show());
         Assert.DoesNotContain("KeyCode:", c.Send("up Space").Show());
     }
 

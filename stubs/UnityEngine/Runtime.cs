@@ -42,11 +42,13 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) { return !held.Contains(key) && previous.Contains(key); }
 
         internal static KeyCode FirstKeyDown() { return held.Except(previous).FirstOrDefault(); }
+        internal static KeyCode FirstKeyUp() { return previous.Except(held).FirstOrDefault(); }
         internal static void EndFrame() { previous = new HashSet<KeyCode>(held); }
     }
 
-    public enum EventType { KeyDown = 4, Repaint = 7 }
+    public enum EventType { KeyDown = 4, KeyUp = 5, Repaint = 7 }
 
+    /// <summary>One event a frame: KeyDown for a key pressed in it, else KeyUp for one released, else Repaint.</summary>
     public class Event
     {
         public EventType type;
@@ -88,7 +90,9 @@ namespace UnityEngine
         {
             drawn = new List<Drawn>();
             var key = Input.FirstKeyDown();
-            Event.current = new Event { type = key == KeyCode.None ? EventType.Repaint : EventType.KeyDown, keyCode = key };
+            var up = Input.FirstKeyUp();
+            Event.current = key != KeyCode.None ? new Event { type = EventType.KeyDown, keyCode = key }
+                : new Event { type = up == KeyCode.None ? EventType.Repaint : EventType.KeyUp, keyCode = up };
         }
 
         internal static void Reset()

@@ -37,7 +37,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Destroys the scene's objects but those kept with DontDestroyOnLoad, builds the scene with
-        /// its callbacks held back until every field is set, then sends OnLevelWasLoaded.
+        /// its callbacks held back until every field is set, then sends OnLevelWasLoaded to the
+        /// active objects.
         /// </summary>
         public static void LoadLevel(string name)
         {
@@ -51,7 +52,7 @@ namespace UnityEngine
             scenes[name]();
             building--;
             foreach (var o in objects.Skip(first).ToArray()) { RefreshOne(o); }
-            foreach (var b in Behaviours(objects.ToArray()))
+            foreach (var b in Behaviours(objects.Where(o => o.activeInHierarchy).ToArray()))
             {
                 Call(b, "OnLevelWasLoaded", sceneOrder.IndexOf(name));
             }
