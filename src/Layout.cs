@@ -9,13 +9,13 @@ public static class Layout
     /// </summary>
     static void CalcSlices(float[] slices, float begin, float end)
     {
-        float positions = 0.0f;
+        float positives = 0.0f;
         float negatives = 0.0f;
         foreach (float i in slices)
         {
             if (i > 0)
             {
-                positions += i;
+                positives += i;
             }
             else
             {
@@ -24,7 +24,7 @@ public static class Layout
         }
         // negatives is a negative sum, so unit is negative and a * unit is a positive share. E.g.
         // span 300, {100, -1, -2}: unit = 200 / -3, giving sizes 100, 66.7, 133.3.
-        float unit = Mathf.Max(0, (end - begin) - positions) / negatives;
+        float unit = Mathf.Max(0, (end - begin) - positives) / negatives;
         for (int i = 0; i < slices.Length; ++i)
         {
             float a = slices[i];
