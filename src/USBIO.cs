@@ -96,7 +96,7 @@ public static class USBIO
         // held-back release becomes this frame's up edge.
         foreach (var kv in keys)
         {
-            kv.Value.edge =kv.Value.released;
+            kv.Value.edge = kv.Value.released;
             kv.Value.down &= !kv.Value.released;
             kv.Value.released = false;
         }
@@ -128,59 +128,59 @@ public static class USBIO
         {
             case 1: // player button pressed
             {
-                    var pos = GetOrCreate(keys, MakeHashKey((msg >> 8) & 0xff, keyMap[(msg >> 16) & 0xff]));
+                    var stat = GetOrCreate(keys, MakeHashKey((msg >> 8) & 0xff, keyMap[(msg >> 16) & 0xff]));
                     // Edge is set only on a real up-to-down change, so repeated press messages do
                     // not count twice.
-                    pos.edge = !pos.down;
-                    pos.down = true;
+                    stat.edge = !stat.down;
+                    stat.down = true;
                     break;
             }
             case 2: // player button released
             {
-                    var pos = GetOrCreate(keys, MakeHashKey((msg >> 8) & 0xff, keyMap[(msg >> 16) & 0xff]));
+                    var stat = GetOrCreate(keys, MakeHashKey((msg >> 8) & 0xff, keyMap[(msg >> 16) & 0xff]));
                     // A press in this same tick keeps its down edge for one frame.
-                    if (pos.down && pos.edge) { pos.released = true; break; }
-                    pos.edge = pos.down;
-                    pos.down = false;
+                    if (stat.down && stat.edge) { stat.released = true; break; }
+                    stat.edge = stat.down;
+                    stat.down = false;
                     break;
             }
             case 3: // operator button pressed
             {
-                    var pos = GetOrCreate(keys, MakeHashKey(-1, keyMap[(msg >> 16) & 0xff]));
-                    pos.edge = !pos.down;
-                    pos.down = true;
+                    var stat = GetOrCreate(keys, MakeHashKey(-1, keyMap[(msg >> 16) & 0xff]));
+                    stat.edge = !stat.down;
+                    stat.down = true;
                     break;
             }
             case 4: // operator button released
             {
-                    var pos = GetOrCreate(keys, MakeHashKey(-1, keyMap[(msg >> 16) & 0xff]));
-                    if (pos.down && pos.edge) { pos.released = true; break; }
-                    pos.edge = pos.down;
-                    pos.down = false;
+                    var stat = GetOrCreate(keys, MakeHashKey(-1, keyMap[(msg >> 16) & 0xff]));
+                    if (stat.down && stat.edge) { stat.released = true; break; }
+                    stat.edge = stat.down;
+                    stat.down = false;
                     break;
             }
             case 5: // coin inserted
             {
-                var pos = GetOrCreate(players, (msg >> 8) & 0xff);
-                pos.insertedCoins++;
+                var stat = GetOrCreate(players, (msg >> 8) & 0xff);
+                stat.insertedCoins++;
                 break;
             }
             case 6: // coin ejected
             {
-                var pos = GetOrCreate(players, (msg >> 8) & 0xff);
-                pos.ejectedCoins++;
-                pos.pendingCoins = Mathf.Max(pos.pendingCoins -1,0);
+                var stat = GetOrCreate(players, (msg >> 8) & 0xff);
+                stat.ejectedCoins++;
+                stat.pendingCoins = Mathf.Max(stat.pendingCoins -1,0);
                 // Each payout resets the timeout; once everything is paid the timer stops.
-                pos.coinExpiry = pos.pendingCoins == 0 ? float.PositiveInfinity : Time.time + ejectionTimeout;
+                stat.coinExpiry = stat.pendingCoins == 0 ? float.PositiveInfinity : Time.time + ejectionTimeout;
                 UnityEngine.Debug.Log("============ Coin Feedback");
                 break;
             }
             case 7: // ticket ejected
             {
-                var pos = GetOrCreate(players, (msg >> 8) & 0xff);
-                pos.ejectedTickets++;
-                pos.pendingTickets = Mathf.Max(pos.pendingTickets -1,0);
-                pos.ticketExpiry = pos.pendingTickets == 0 ? float.PositiveInfinity : Time.time + ejectionTimeout;
+                var stat = GetOrCreate(players, (msg >> 8) & 0xff);
+                stat.ejectedTickets++;
+                stat.pendingTickets = Mathf.Max(stat.pendingTickets -1,0);
+                stat.ticketExpiry = stat.pendingTickets == 0 ? float.PositiveInfinity : Time.time + ejectionTimeout;
                 break;
             }
 
@@ -204,9 +204,8 @@ public static class USBIO
         }
         catch(KeyNotFoundException)
         {
-            var newVal = new V();
-            dict[key] = newVal;
-            val = newVal;
+            val = new V();
+            dict[key] = val;
         }
         return val;
     }
@@ -235,34 +234,34 @@ public static class USBIO
     /// </summary>
     public static int GetInsertedCoins(int player)
     {
-        var pos = GetOrCreate(players, player);
-        int num = pos.insertedCoins;
-        pos.insertedCoins = 0;
+        var stat = GetOrCreate(players, player);
+        int num = stat.insertedCoins;
+        stat.insertedCoins = 0;
         return num;
     }
 
     public static int GetEjectedTickets(int player)
     {
-        var pos = GetOrCreate(players, player);
-        int num = pos.ejectedTickets;
-        pos.ejectedTickets = 0;
+        var stat = GetOrCreate(players, player);
+        int num = stat.ejectedTickets;
+        stat.ejectedTickets = 0;
         return num;
     }
 
     public static int GetEjectedCoins(int player)
     {
-        var pos = GetOrCreate(players, player);
-        int num = pos.ejectedCoins;
-        pos.ejectedCoins = 0;
+        var stat = GetOrCreate(players, player);
+        int num = stat.ejectedCoins;
+        stat.ejectedCoins = 0;
         return num;
     }
 
     public static bool GetTicketEjectionError(int player)
     {
-        var pos = GetOrCreate(players, player);
+        var stat = GetOrCreate(players, player);
         // On timeout the pending payout is cancelled by ejecting 0, so the error is reported only
         // once.
-        bool error = Time.time > pos.ticketExpiry;
+        bool error = Time.time > stat.ticketExpiry;
 
         if (error) { EjectTickets(player, 0); }
         return error;
@@ -270,8 +269,8 @@ public static class USBIO
 
     public static bool GetCoinEjectionError(int player)
     {
-        var pos = GetOrCreate(players, player);
-        bool error = Time.time > pos.coinExpiry;
+        var stat = GetOrCreate(players, player);
+        bool error = Time.time > stat.coinExpiry;
 
         if (error) { EjectCoins(player, 0); }
         return error;
@@ -306,10 +305,10 @@ public static class USBIO
             UnityEngine.Debug.Log("============ EjectCoins " + num.ToString());
         } 
 
-        var pos = GetOrCreate(players, player);
-        pos.pendingCoins = num;
-        pos.ejectedCoins = 0;
-        pos.coinExpiry = num == 0 ? float.PositiveInfinity : Time.time + ejectionTimeout;
+        var stat = GetOrCreate(players, player);
+        stat.pendingCoins = num;
+        stat.ejectedCoins = 0;
+        stat.coinExpiry = num == 0 ? float.PositiveInfinity : Time.time + ejectionTimeout;
     }
 
     public static void EjectTickets(int player, int num)
@@ -319,9 +318,9 @@ public static class USBIO
             USBIONative.io_return_ticket((byte)player, num);
         }
 
-        var pos = GetOrCreate(players, player);
-        pos.pendingTickets = num;
-        pos.ejectedTickets = 0;
-        pos.ticketExpiry = num == 0 ? float.PositiveInfinity : Time.time + ejectionTimeout;
+        var stat = GetOrCreate(players, player);
+        stat.pendingTickets = num;
+        stat.ejectedTickets = 0;
+        stat.ticketExpiry = num == 0 ? float.PositiveInfinity : Time.time + ejectionTimeout;
     }
 }
