@@ -9,7 +9,7 @@ public class CoverCloud : MonoBehaviour {
 		// Half the visible width plus half the sprite width, so at ±amplitude the cloud is fully
 		// off screen. For example, size 5 and aspect 16/9 with extents 1 gives 9.89.
 		amplitude = Camera.main.orthographicSize * Camera.main.aspect
-			+ ((SpriteRenderer)renderer).bounds.extents.x;
+			+ renderer.bounds.extents.x;
 	}
 	
 	void OnEnable() {

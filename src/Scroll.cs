@@ -28,7 +28,7 @@ public class Scroll : MonoBehaviour
 
     void Duplicate(int position)
     {
-        var dup = (SpriteRenderer)(new GameObject("dup", new System.Type[] { typeof(SpriteRenderer) })).renderer;
+        var dup = (SpriteRenderer)(new GameObject("dup", typeof(SpriteRenderer))).renderer;
         dup.sprite = renderers[0].sprite;
         dup.sortingLayerName = renderers[0].sortingLayerName;
         dup.transform.parent = transform;
