@@ -760,7 +760,7 @@ public class Global : MonoBehaviour {
                     gaps.Add(gap);
                 }
                 gap = PassPoint(upper - upperHalf, lower + lowerHalf);
-                if (!float.IsNaN((gap.center))) {
+                if (!float.IsNaN(gap.center)) {
                     gaps.Add(gap);
                 }
                 gap = PassPoint(lower - lowerHalf, birdBottom);
@@ -1060,7 +1060,7 @@ public class Global : MonoBehaviour {
         bool needsReset = false;
         if (trialMode.dirty) {
             trialMode.Apply();
-            trialModeHint.gameObject.SetActive(it.trialMode.backValue == 1);
+            trialModeHint.gameObject.SetActive(trialMode.backValue == 1);
             switch (state) {
                 case OperationState.Demo:
                 case OperationState.Ready:
